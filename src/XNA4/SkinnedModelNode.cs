@@ -15,7 +15,7 @@ namespace XNA4
         private SkinningData skinningData;
 
         public SkinnedModelNode(Game game, string modelAssetName, string clipName)
-            : base(game, modelAssetName)
+            : this(game, modelAssetName, clipName, Vector3.Zero, 1.0f, Quaternion.Identity)
         { }
 
         public SkinnedModelNode(Game game, string modelAssetName, string clipName, Vector3 position, float scale, Quaternion rotate)
