@@ -12,9 +12,13 @@ namespace XNA4SkinnedModel
         private static BasicEffect effect;
         private static VertexPosition[] vertices;
 
-        // Unit circles in the XY, XZ and YZ planes, as a line list of sphereResolution segments each
+        // Unit circles in the XY, XZ and YZ planes, as a line list of sphereResolution segments each.
+        // Every node calls this; the effect and circles are made again only for another device or
+        // resolution.
         public static void InitializeGraphics(GraphicsDevice graphicsDevice, int sphereResolution)
         {
+            if (effect != null && effect.GraphicsDevice == graphicsDevice && vertices.Length == sphereResolution * 6)
+                return;
             effect = new BasicEffect(graphicsDevice);
             vertices = new VertexPosition[sphereResolution * 6];
             float step = MathHelper.TwoPi / sphereResolution;
