@@ -186,7 +186,7 @@ namespace XNA4
                     foreach (BasicEffect effect in msh.Effects)
                     {
                         effect.EnableDefaultLighting();
-                        effect.World = transforms[msh.ParentBone.Index] * Matrix.CreateScale(Scale) * Matrix.CreateFromQuaternion(Rotation) * Matrix.CreateTranslation(Position) * World; ;
+                        effect.World = transforms[msh.ParentBone.Index] * Matrix.CreateScale(Scale) * Matrix.CreateFromQuaternion(Rotation) * Matrix.CreateTranslation(Position) * World;
                         effect.View = View;
                         effect.Projection = Projection;
                     }
