@@ -58,7 +58,7 @@ namespace XNA4SkinnedModel
 
             // The aspect ratio is read once here, so resizing the window does not change the
             // projection.
-            aspectRatio = (float)graphics.GraphicsDevice.Viewport.Width / (float)graphics.GraphicsDevice.Viewport.Height;
+            aspectRatio = (float)graphics.GraphicsDevice.Viewport.Width / graphics.GraphicsDevice.Viewport.Height;
             // The near plane is 1 and the far plane is 10000, which keeps the camera at z=1000 and
             // the origin well inside the view.
             projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(45.0f), aspectRatio, 1.0f, 10000.0f);
@@ -184,8 +184,8 @@ namespace XNA4SkinnedModel
                 Vector3 padMove = Vector3.Zero;
                 // At rotation 0 this points to -Z, away from the camera. With a steady trigger
                 // value t, velocity settles at 19t, so the model moves 20t units per frame.
-                padMove.X = -(float)Math.Sin((double)modelRotation);
-                padMove.Z = -(float)Math.Cos((double)modelRotation);
+                padMove.X = -(float)Math.Sin(modelRotation);
+                padMove.Z = -(float)Math.Cos(modelRotation);
                 padMove *= padstate.Triggers.Right;
                 modelVelocity += padMove;
 
