@@ -89,13 +89,13 @@ namespace XNA4
                 foreach (var part in msh.MeshParts)
                 {
                     int strideSize = part.VertexBuffer.VertexDeclaration.VertexStride;
-                    // Despite the name, this is a byte count. For example, 100 vertices with a
+                    // This is a byte count. For example, 100 vertices with a
                     // 32-byte stride give 3200 bytes, which is 800 floats read in steps of 8.
-                    int numVertices = part.NumVertices * strideSize;
-                    float[] vertexData = new float[numVertices / sizeof(float)];
+                    int numBytes = part.NumVertices * strideSize;
+                    float[] vertexData = new float[numBytes / sizeof(float)];
                     part.VertexBuffer.GetData<float>(vertexData);
 
-                    for (int i = 0; i < numVertices / sizeof(float); i += strideSize / sizeof(float))
+                    for (int i = 0; i < numBytes / sizeof(float); i += strideSize / sizeof(float))
                     {
                         Vector3 transformed = Vector3.Transform(new Vector3(vertexData[i], vertexData[i + 1], vertexData[i + 2]), World);
 
