@@ -12,7 +12,7 @@ namespace XNA4
     public class ModelNode : DrawableGameComponent
     {
         private Game game;
-        protected Model mesh;
+        protected Model model;
         protected string name;
 
         public Vector3 Position;
@@ -39,8 +39,8 @@ namespace XNA4
             this.game = game;
 
             name = modelAssetName;
-            if (null != game.Content && null == mesh && string.Empty != name)
-                mesh = game.Content.Load<Model>(name);
+            if (null != game.Content && null == model && string.Empty != name)
+                model = game.Content.Load<Model>(name);
 
             if (null != game.Content)
                 if (toon)
@@ -84,7 +84,7 @@ namespace XNA4
             //
             var min = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
             var max = new Vector3(float.MinValue, float.MinValue, float.MinValue);
-            foreach (var msh in mesh.Meshes)
+            foreach (var msh in model.Meshes)
             {
                 foreach (var part in msh.MeshParts)
                 {
@@ -114,7 +114,7 @@ namespace XNA4
         protected BoundingSphere UpdateBoundingSphere()
         {
             var sphere = new BoundingSphere();
-            foreach (ModelMesh msh in mesh.Meshes)
+            foreach (ModelMesh msh in model.Meshes)
             {
                 // A zero radius is treated as "no sphere yet", so a mesh whose sphere has zero
                 // radius is replaced by the next one.
@@ -131,16 +131,16 @@ namespace XNA4
 
         public override void Draw(GameTime gameTime)
         {
-            if (null == mesh) return;
+            if (null == model) return;
 
             // Absolute bone transforms are used only by the BasicEffect path below; the toon path
             // uses each bone's local Transform.
-            var transforms = new Matrix[mesh.Bones.Count];
-            mesh.CopyAbsoluteBoneTransformsTo(transforms);
+            var transforms = new Matrix[model.Bones.Count];
+            model.CopyAbsoluteBoneTransformsTo(transforms);
 
             if (ToonEffect != null)
             {
-                foreach (ModelMesh msh in mesh.Meshes)
+                foreach (ModelMesh msh in model.Meshes)
                 {
                     foreach (var part in msh.MeshParts)
                     {
@@ -179,7 +179,7 @@ namespace XNA4
             }
             else
             {
-                foreach (ModelMesh msh in mesh.Meshes)
+                foreach (ModelMesh msh in model.Meshes)
                 {
                     // The foreach cast throws InvalidCastException if a mesh carries any effect
                     // other than BasicEffect.

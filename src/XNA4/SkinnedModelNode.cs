@@ -22,7 +22,7 @@ namespace XNA4
             : base(game, modelAssetName, position, scale, rotate, false)
         {
             // Look up the bone and animation data embedded in the model by the content pipeline
-            skinningData = mesh.Tag as SkinningData;
+            skinningData = model.Tag as SkinningData;
             if (skinningData == null)
                 throw new InvalidOperationException("This model does not contain a SkinningData tag.");
 
@@ -42,7 +42,7 @@ namespace XNA4
             // Fetched once per frame and shared by every mesh.
             Matrix[] bones = animationPlayer.GetSkinTransforms();
 
-            foreach (ModelMesh msh in mesh.Meshes)
+            foreach (ModelMesh msh in model.Meshes)
             {
                 // Unlike ModelNode, Position is applied after World, so World does not rotate or
                 // scale the Position offset.
